@@ -26,7 +26,6 @@ namespace DetectChangeIp
                 var builder = Host.CreateDefaultBuilder(args)
                     .ConfigureAppConfiguration((context, config) =>
                     {
-                        var env = context.HostingEnvironment;
                         // optional: false makes Build throw if the file is missing. Environment
                         // variables are added last, so they override matching JSON keys.
                         config.AddJsonFile(appSettingsPath, optional: false, reloadOnChange: true)
