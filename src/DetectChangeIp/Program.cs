@@ -48,8 +48,8 @@ namespace DetectChangeIp
                     .UseNLog();
                 
                 var host = builder.Build();
-                var sample = host.Services.GetRequiredService<DetectChangeIpService>();
-                await sample.Run();
+                var detectChangeIpService = host.Services.GetRequiredService<DetectChangeIpService>();
+                await detectChangeIpService.Run();
                 // Runs only after Run above has finished, so the host's hosted services and
                 // lifetime start after the detection pass. If Run throws, RunAsync is never
                 // reached.
